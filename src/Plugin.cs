@@ -180,13 +180,12 @@ public class UpdatesChecker : MelonMod
                         CurrentVersion = mod.Version,
                         LatestVersion = latestVersion,
                     });
+                }
 
-                    // The add-on's own entry is only reached when the installed version is behind,
-                    // so LogSelfCheckResult will always report an update here.
-                    if (mod.Name == "UpdatesChecker")
-                    {
-                        LogSelfCheckResult(mod.Version, latestVersion);
-                    }
+                // The add-on's own entry logs its result whether it is up to date or behind.
+                if (mod.Name == "UpdatesChecker")
+                {
+                    LogSelfCheckResult(mod.Version, latestVersion);
                 }
             }
             else
@@ -229,7 +228,7 @@ public class UpdatesChecker : MelonMod
 
         var payload = new { query, variables = new { ids } };
         var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(payload), System.Text.Encoding.UTF8, "application/json");
-        var response = await client.PostAsync(API_URL, content);
+        var response = await client.PostAsync(Environment.GetEnvironmentVariable("NEXUS_API_URL") ?? API_URL, content);
         
         // A non-success status gives an empty map instead of an exception, so callers cannot tell
         // a failed request from a response with no matches.
