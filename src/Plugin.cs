@@ -9,6 +9,8 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 
+[assembly: MelonInfo(typeof(UpdatesChecker), "UpdatesChecker", "1.1.0")]
+
 /// <summary>
 /// Mod entry point. Statics hold the last check's results so the UI can read them without a
 /// reference to the instance.

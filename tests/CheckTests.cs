@@ -12,7 +12,7 @@ using Xunit;
 
 public class CheckTests
 {
-    private static readonly string ApiUrl = StartNexusApi();
+    internal static readonly string ApiUrl = StartNexusApi();
 
     public CheckTests()
     {
@@ -44,11 +44,11 @@ public class CheckTests
     /// <summary>
     /// Registers a mod whose assembly declares the given NexusModID metadata, or none for null.
     /// </summary>
-    private static void Register(string name, string version, string nexusId)
+    internal static void Register(string name, string version, string nexusId)
     {
         var metadata = new CustomAttributeBuilder(typeof(AssemblyMetadataAttribute).GetConstructors()[0], new object[] { "NexusModID", nexusId });
         var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName(name), AssemblyBuilderAccess.Run, nexusId == null ? null : new[] { metadata });
-        MelonMod.RegisteredMelons.Add(new TestMod { Info = new MelonInfoAttribute(typeof(TestMod), name, version, null), MelonAssembly = new MelonAssembly { Assembly = assembly } });
+        MelonMod.RegisteredMelons.Add(new TestMod { Info = new MelonInfoAttribute(typeof(TestMod), name, version), MelonAssembly = new MelonAssembly { Assembly = assembly } });
     }
 
     private static void Check()

@@ -15,7 +15,7 @@ namespace MelonLoader
     [AttributeUsage(AttributeTargets.Assembly)]
     public class MelonInfoAttribute : Attribute
     {
-        public MelonInfoAttribute(Type type, string name, string version, string author)
+        public MelonInfoAttribute(Type type, string name, string version)
         {
             SystemType = type;
             Name = name;
