@@ -149,11 +149,12 @@ namespace MelonLoader
         /// </summary>
         public static void Load()
         {
-            if (!File.Exists(FILE) || File.GetLastWriteTimeUtc(FILE) == readAt)
+            DateTime writtenAt = File.GetLastWriteTimeUtc(FILE);
+            if (!File.Exists(FILE) || writtenAt == readAt)
             {
                 return;
             }
-            readAt = File.GetLastWriteTimeUtc(FILE);
+            readAt = writtenAt;
             string section = null;
             foreach (string raw in File.ReadAllLines(FILE))
             {
