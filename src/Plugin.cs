@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using MelonLoader;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
@@ -229,7 +228,7 @@ public class UpdatesChecker : MelonMod
         ";
 
         var payload = new { query, variables = new { ids } };
-        var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(payload), System.Text.Encoding.UTF8, "application/json");
+        var content = new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json");
         var response = await client.PostAsync(Environment.GetEnvironmentVariable("NEXUS_API_URL") ?? API_URL, content);
         
         // A non-success status gives an empty map instead of an exception, so callers cannot tell
@@ -241,7 +240,7 @@ public class UpdatesChecker : MelonMod
         }
 
         var responseContent = await response.Content.ReadAsStringAsync();
-        var data = Newtonsoft.Json.JsonConvert.DeserializeObject<GraphQLModsResponse>(responseContent);
+        var data = JsonConvert.DeserializeObject<GraphQLModsResponse>(responseContent);
         var versions = new Dictionary<int, string>();
         if (data?.data?.legacyModsByDomain?.nodes != null)
         {
@@ -260,8 +259,8 @@ public class UpdatesChecker : MelonMod
         {
             // Writes the files in sequence. If the first write throws, the second is skipped and
             // only one error is logged.
-            File.WriteAllText(CACHE_FILE, Newtonsoft.Json.JsonConvert.SerializeObject(updatesAvailable, Newtonsoft.Json.Formatting.Indented));
-            File.WriteAllText(INCOMPATIBLE_FILE, Newtonsoft.Json.JsonConvert.SerializeObject(incompatibleMods, Newtonsoft.Json.Formatting.Indented));
+            File.WriteAllText(CACHE_FILE, JsonConvert.SerializeObject(updatesAvailable, Formatting.Indented));
+            File.WriteAllText(INCOMPATIBLE_FILE, JsonConvert.SerializeObject(incompatibleMods, Formatting.Indented));
         }
         catch (Exception ex)
         {
