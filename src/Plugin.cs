@@ -171,9 +171,7 @@ public class UpdatesChecker : MelonMod
 
             if (latestVersions.TryGetValue(mod.NexusID, out var latestVersion))
             {
-                bool versionMatch = VersionMatch(mod.Version, latestVersion);
-                
-                if (!versionMatch)
+                if (!VersionMatch(mod.Version, latestVersion))
                 {
                     updatesAvailable.Add(new ModUpdate
                     {
@@ -343,9 +341,7 @@ public class UpdatesChecker : MelonMod
     {
         try
         {
-            Assembly myAssembly = Assembly.GetExecutingAssembly();
-            var metadataAttributes = myAssembly.GetCustomAttributes<AssemblyMetadataAttribute>();
-            foreach (var attr in metadataAttributes)
+            foreach (var attr in Assembly.GetExecutingAssembly().GetCustomAttributes<AssemblyMetadataAttribute>())
             {
                 // Only the first NexusModID metadata key is used; the key match ignores case. A
                 // value that does not parse gives -1 without looking further.
@@ -372,9 +368,7 @@ public class UpdatesChecker : MelonMod
     {
         try
         {
-            Assembly modAssembly = mod.MelonAssembly.Assembly;
-            var metadataAttributes = modAssembly.GetCustomAttributes<AssemblyMetadataAttribute>();
-            foreach (var attr in metadataAttributes)
+            foreach (var attr in mod.MelonAssembly.Assembly.GetCustomAttributes<AssemblyMetadataAttribute>())
             {
                 if (attr.Key.Equals("NexusModID", StringComparison.OrdinalIgnoreCase))
                 {
