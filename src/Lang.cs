@@ -6,7 +6,7 @@ public static class Lang
 {
     public static string Get(string key, params object[] args)
     {
-        string lang = Config.Language.Value switch
+        string text = Config.Language.Value switch
         {
             LanguageOption.French => key switch
             {
@@ -105,6 +105,6 @@ public static class Lang
         // The chosen text is used as a composite format string. Passing fewer args than the text's
         // placeholders throws FormatException, and a literal brace in any text would need to be
         // doubled.
-        return string.Format(lang, args);
+        return string.Format(text, args);
     }
 }

@@ -101,8 +101,8 @@ public class UpdatesChecker : MelonMod
 
     private System.Collections.IEnumerator StartupUpdateCheck()
     {
-        yield return CheckForUpdatesAsync();
-        // CheckForUpdatesAsync has already saved on success, so this second save rewrites the same
+        yield return CheckForUpdatesCoroutine();
+        // CheckForUpdatesCoroutine has already saved on success, so this second save rewrites the same
         // lists. After a failure it still writes whatever the lists held.
         SaveCache();
         
@@ -116,7 +116,7 @@ public class UpdatesChecker : MelonMod
     /// Bridges the async check into a MelonLoader coroutine by polling the task once per frame, so
     /// the game thread never blocks.
     /// </summary>
-    public System.Collections.IEnumerator CheckForUpdatesAsync()
+    public System.Collections.IEnumerator CheckForUpdatesCoroutine()
     {
         Task task;
         try
@@ -171,7 +171,7 @@ public class UpdatesChecker : MelonMod
 
             if (latestVersions.TryGetValue(mod.NexusID, out var latestVersion))
             {
-                if (!VersionMatch(mod.Version, latestVersion))
+                if (!IsUpToDate(mod.Version, latestVersion))
                 {
                     updatesAvailable.Add(new ModUpdate
                     {
@@ -269,7 +269,7 @@ public class UpdatesChecker : MelonMod
     // Logs the update status of this mod itself
     private void LogSelfCheckResult(string current, string latest)
     {
-        var status = VersionMatch(current, latest) ? 
+        var status = IsUpToDate(current, latest) ? 
             "✓ Up to date" : $"⚠️ Update available: {current} → {latest}";
         
         MelonLogger.Msg("[Auto-Check] UpdatesChecker " + status);
@@ -280,7 +280,7 @@ public class UpdatesChecker : MelonMod
     /// is true. If either string does not parse as a System.Version (such as "1.0-beta" or null),
     /// it falls back to an exact comparison that ignores case.
     /// </summary>
-    private bool VersionMatch(string current, string latest)
+    private bool IsUpToDate(string current, string latest)
     {
         try
         {

@@ -53,7 +53,7 @@ public class CheckTests
 
     private static void Check()
     {
-        var run = new UpdatesChecker().CheckForUpdatesAsync();
+        var run = new UpdatesChecker().CheckForUpdatesCoroutine();
         while (run.MoveNext())
         {
             Thread.Sleep(5);
