@@ -33,8 +33,6 @@ public static class Lang
                 "back" => "Retour",
                 "close" => "Fermer",
                 "incompatible_mods" => "Incompatible Mods",
-
-                
                 _ => key
             },
 
@@ -63,9 +61,6 @@ public static class Lang
                 "back" => "Назад",
                 "close" => "Закрыть",
                 "incompatible_mods" => "Несовместимые моды",
-
-                
-
                 _ => key
             },
 
@@ -94,11 +89,6 @@ public static class Lang
                 "back" => "back",
                 "close" => "Close",
                 "incompatible_mods" => "Incompatible Mods",
-
-
-
-
-                
                 _ => key
             }
         };

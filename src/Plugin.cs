@@ -27,7 +27,6 @@ public class UpdatesChecker : MelonMod
     /// </summary>
     private const string CACHE_FILE = "UserData/UpdatesChecker/UpdateChecker.json";
     private const string INCOMPATIBLE_FILE = "UserData/UpdatesChecker/incompatibles.json";
-    
 
     /// <summary>
     /// Rebuilt on each check: CheckForUpdates clears this list and GetInstalledMods clears
@@ -249,7 +248,6 @@ public class UpdatesChecker : MelonMod
         }
         return versions;
     }
-    
 
     private void SaveCache()
     {
